@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.OleDb;
 using System.Collections;
 using System.Text.RegularExpressions;
+using ADOX;
 
 using System.Windows.Forms;
 
