@@ -118,7 +118,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
 
 		public string GetAlbumCover(ImageSize size)
 		{
-			return file.GetImageFile(size);
+			return file.GetImageFile((MJImageFileFlags) size);
 		}
 
 		public string AlbumCover

@@ -176,13 +176,11 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
 			return false;
 		}
 
-		/// <summary>
-		/// With discrete zones, cur_zone_number is not updated here.
-		/// </summary>
 		MBZone MBInstance.GetZone(int zone)
 		{
 			if(SupportsDiscreteZones)
 			{
+				cur_zone_number=zone;
 				this.zone=new Zone(this,zones.GetZoneName(zone),zones.GetZone(zone));
 				return this.zone;
 			}
