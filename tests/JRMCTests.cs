@@ -51,11 +51,11 @@ namespace Tests
 		{
 			Start();
 			MBItem[] items = null;
-			int start = 2, gac = 2, count = 0;
+			int start = 3, gac = 2, count = 0;
 			instance.FillGAC(ref items, @"Media Library\Albums", ref start, ref gac, ref count);
-			Assert.Equal(3, count);
-			Assert.Equal(1, start);
-			Assert.Equal(new[] {"Gold", "Hits"}, Names(items));
+			Assert.Equal(4, count);
+			Assert.Equal(2, start);
+			Assert.Equal(new[] {"Hits", "Live"}, Names(items));
 			start = 0; gac = 5;
 			instance.FillGAC(ref items, Gold, ref start, ref gac, ref count);
 			Assert.Equal(new[] {0, 2, 2}, new[] {start, gac, count});
@@ -67,7 +67,7 @@ namespace Tests
 		{
 			Start();
 			Assert.Equal(new[] {"Dancing Queen", "Waterloo", "Mamma Mia"}, Names(instance.SearchLibrary("abba")));
-			Assert.Equal(new[] {"Bohemian Rhapsody"}, Names(instance.SearchLibrary("rock n")));
+			Assert.Equal(new[] {"We Will Rock You"}, Names(instance.SearchLibrary("rock n")));
 		}
 
 		[Fact]
@@ -76,7 +76,7 @@ namespace Tests
 			Start();
 			Assert.True(zone.PlayLibrary(Gold, -1, PlayMode.New));
 			Assert.True(zone.Playback.PlayState);
-			Assert.True(zone.PlayLibrary(@"Media Library\Artists\Queen", -1, PlayMode.End));
+			Assert.True(zone.PlayLibrary(@"Media Library\Artists\Queen\Hits", -1, PlayMode.End));
 			Assert.True(zone.PlayLibrary(@"Media Library\Albums\Hits", 0, PlayMode.Next));
 			Assert.True(zone.PlayFile(Untitled, PlayMode.Next, 1));
 			Assert.Equal(new[] {"Dancing Queen", "Mamma Mia", "Untitled", "Waterloo", "Bohemian Rhapsody"}, Names(zone.CurrentPlaylist));

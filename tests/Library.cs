@@ -14,7 +14,7 @@ namespace Tests
 	public abstract class Library : IDisposable
 	{
 		public const string Gold1 = @"C:\Music\Abba\Gold\01.mp3", Gold2 = @"C:\Music\Abba\Gold\02.mp3",
-			AbbaHits = @"C:\Music\Abba\Hits\01.mp3", QueenHits = @"C:\Music\Queen\Hits\01.mp3", Untitled = @"C:\Music\Untitled.mp3";
+			AbbaHits = @"C:\Music\Abba\Hits\01.mp3", QueenHits = @"C:\Music\Queen\Hits\01.mp3", QueenLive = @"C:\Music\Queen\Live\01.mp3", Untitled = @"C:\Music\Untitled.mp3";
 		protected readonly Form form = new Form();
 		private readonly string home = Environment.CurrentDirectory;
 
@@ -27,7 +27,8 @@ namespace Tests
 				Gold1 + "\tAbba\tGold\tPop\tDancing Queen\t231\t1",
 				Gold2 + "\tAbba\tGold\tPop\tWaterloo\t164\t2",
 				AbbaHits + "\tAbba\tHits\tPop\tMamma Mia\t212\t1",
-				QueenHits + "\tQueen\tHits\tROCK n ROLL\tBohemian Rhapsody\t354\t1",
+				QueenHits + "\tQueen\tHits\tPop\tBohemian Rhapsody\t354\t1",
+				QueenLive + "\tQueen\tLive\tROCK n ROLL\tWe Will Rock You\t122\t1",
 				Untitled + "\t\t\t\tUntitled\t100\t1" });
 			Environment.SetEnvironmentVariable("MEDIA_LIBRARY", Path.GetFullPath("library.txt"));
 		}
@@ -48,6 +49,14 @@ namespace Tests
 		protected static string[] Names(MBItem[] items)
 		{
 			return Array.ConvertAll(items, i => i.Name);
+		}
+
+		/// <summary>Names in order, for listings whose order the SQL leaves open among equal names.</summary>
+		protected static string[] SortedNames(MBItem[] items)
+		{
+			string[] names = Names(items);
+			Array.Sort(names, StringComparer.Ordinal);
+			return names;
 		}
 
 		[DllImport("user32.dll")] protected static extern IntPtr FindWindow(string className, string windowName);

@@ -392,8 +392,8 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                 query = query + "Album = \"" + album + "\"";
             }
             // The query narrows the set, then the loop below keeps only exact, case-sensitive
-            // matches on each field. Null fields count as empty, so a null argument matches
-            // nothing, while an empty argument matches only tracks with an empty field. When both
+            // matches on each field. Null fields count as empty, so an empty argument matches only
+            // tracks with an empty field, while a null album matches every album. When both
             // arguments are empty, the query string is empty.
             Array tracks = (Array)library.RunQueryArray(query);
             System.Collections.ArrayList tmp = new System.Collections.ArrayList();
@@ -407,7 +407,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                 if (b == null)
                     b = "";
 
-                if (ar.Equals(artist) && b.Equals(album))
+                if (ar.Equals(artist) && (album == null || b.Equals(album)))
                     tmp.Add(mi);
             }
 
@@ -446,7 +446,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                 if (b == null)
                     b = "";
 
-                if (ge.Equals(genre) && b.Equals(album))
+                if (ge.Equals(genre) && (album == null || b.Equals(album)))
                     tmp.Add(mi);
             }
 

@@ -297,9 +297,21 @@ namespace com.Jallalia.MediaBridge.Plugin
 			return ret;
 		}
 
+		/// <summary>
+		/// A window of GetLibrary(path), clamped to the end, then to zero, then to the count.
+		/// </summary>
 		public virtual void FillGAC(ref MBItem[] items, string path, ref int start, ref int gac_count, ref int count)
 		{
-
+			MBItem[] all = GetLibrary(path);
+			count = all.Length;
+			if(start + gac_count >= count)
+				start = count - gac_count;
+			if(start < 0)
+				start = 0;
+			if(gac_count > count)
+				gac_count = count;
+			items = new MBItem[gac_count];
+			Array.Copy(all, start, items, 0, gac_count);
 		}
 
 		/// <summary>

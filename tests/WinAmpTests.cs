@@ -1,0 +1,182 @@
+using System;
+using com.Jallalia.MediaBridge;
+using com.Jallalia.MediaBridge.Plugin.WinAmp;
+using Xunit;
+
+namespace Tests
+{
+	public class WinAmpTests : Library
+	{
+		private const string Window = "Winamp v1.x", Gold = @"Media Library\Albums\Gold";
+		private readonly Plugin plugin = new Plugin();
+		private MBInstance instance;
+		private MBZone zone;
+
+		private void Start()
+		{
+			CloseAll(Window);
+			Assert.True(plugin.Initialize(form));
+			plugin.RefreshCache();
+			instance = plugin.CreateInstance();
+			zone = instance.CurrentZone;
+		}
+
+		public override void Dispose()
+		{
+			if(instance != null)
+				instance.Close();
+			plugin.Uninitialize();
+			base.Dispose();
+		}
+
+		[Fact]
+		public void InitializeMinimizesThePlayerAndUninitializeClosesIt()
+		{
+			CloseAll(Window);
+			Assert.True(plugin.Initialize(form));
+			IntPtr window = FindWindow(Window, null);
+			Assert.True(IsIconic(window));
+			Assert.Equal("WinAmp", plugin.Name);
+			Assert.True(plugin.UseCache);
+			plugin.Uninitialize();
+			Assert.False(IsWindow(window));
+		}
+
+		[Fact]
+		public void CachesTheLibraryAfreshOnEachRefresh()
+		{
+			Start();
+			Assert.Equal(new[] {"(Unknown)", "Pop", "Rock N Roll"}, Names(instance.GetLibrary(@"Media Library\Genres")));
+			Assert.Equal(new[] {"(Unknown)", "Abba", "Queen"}, Names(instance.GetLibrary(@"Media Library\Artists")));
+			plugin.RefreshCache();
+			Assert.Equal(new[] {"(Unknown)", "Gold", "Hits --[Abba]", "Hits --[Queen]", "Live"}, SortedNames(instance.GetLibrary(@"Media Library\Albums")));
+		}
+
+		[Fact]
+		public void BrowsesTheCacheDownToTracks()
+		{
+			Start();
+			Assert.Equal(new[] {"Media Library", "Playlists"}, Names(instance.GetLibrary("")));
+			Assert.Equal(new[] {"Albums", "Artists", "Genres"}, Names(instance.GetLibrary("Media Library")));
+			Assert.Equal(new[] {"Dancing Queen", "Waterloo"}, Names(instance.GetLibrary(Gold)));
+			Assert.Equal(new[] {"Bohemian Rhapsody"}, Names(instance.GetLibrary(@"Media Library\Albums\Hits --[Queen]")));
+			Assert.Equal(new[] {"Untitled"}, Names(instance.GetLibrary(@"Media Library\Albums\(Unknown)")));
+			Assert.Equal(new[] {"Gold", "Hits"}, Names(instance.GetLibrary(@"Media Library\Artists\Abba")));
+			Assert.Equal(new[] {"Mamma Mia"}, Names(instance.GetLibrary(@"Media Library\Artists\Abba\Hits")));
+			Assert.Equal(new[] {"Gold", "Hits --[Abba]", "Hits --[Queen]"}, SortedNames(instance.GetLibrary(@"Media Library\Genres\Pop")));
+			Assert.Equal(new[] {"Dancing Queen", "Waterloo"}, Names(instance.GetLibrary(@"Media Library\Genres\Pop\Gold")));
+			Assert.Equal(new[] {"Bohemian Rhapsody"}, Names(instance.GetLibrary(@"Media Library\Genres\Pop\Hits --[Queen]")));
+			Assert.Empty(instance.GetLibrary("Playlists"));
+			MBItem album = instance.GetLibraryItem(@"Media Library\Albums\Hits --[Queen]");
+			Assert.Equal(new[] {"Hits --[Queen]", "Queen", "Hits", "Pop"}, new[] {album.Name, album.Artist, album.Album, album["Genre"]});
+			Assert.Equal("Abba", instance.GetLibraryItem(Gold).Artist);
+			MBItem[] items = null;
+			int start = 4, gac = 2, count = 0;
+			instance.FillGAC(ref items, @"Media Library\Albums", ref start, ref gac, ref count);
+			Assert.Equal(new[] {3, 2, 5}, new[] {start, gac, count});
+			Assert.Equal("Live", items[1].Name);
+		}
+
+		[Fact]
+		public void SearchesWithTextOrARawQuery()
+		{
+			Start();
+			Assert.Equal(new[] {"Mamma Mia", "Waterloo", "Dancing Queen"}, Names(instance.SearchLibrary("abba")));
+			Assert.Equal(new[] {"Dancing Queen"}, Names(instance.SearchLibrary("?genre = \"Pop\" and title has \"queen\"")));
+		}
+
+		[Fact]
+		public void PlaysAlbumsArtistsGenresAndFiles()
+		{
+			Start();
+			Assert.True(zone.PlayLibrary(Gold, -1, PlayMode.Replace));
+			Assert.True(zone.Playback.PlayState);
+			Assert.True(zone.PlayLibrary(@"Media Library\Artists\Queen", -1, PlayMode.Append));
+			Assert.True(zone.PlayLibrary(@"Media Library\Genres\Pop\Hits --[Abba]", -1, PlayMode.QueueNow));
+			Assert.True(zone.PlayLibrary(@"Media Library\Genres\(Unknown)", 0, PlayMode.QueueNext));
+			Assert.True(zone.PlayFile(Gold2, PlayMode.Append, 0));
+			Assert.Equal(new[] {"Mamma Mia", "Dancing Queen", "Untitled", "Waterloo", "Bohemian Rhapsody", "We Will Rock You", "Waterloo"}, Names(zone.CurrentPlaylist));
+			zone.PlayLibrary("Playing Now", 4, PlayMode.Play);
+			Assert.Equal("Bohemian Rhapsody", zone.CurrentItem.Name);
+			zone.PlayLibrary("Playing Now", 4, PlayMode.Remove);
+			Assert.Equal("We Will Rock You", zone.CurrentItem.Name);
+			Assert.True(zone.Playback.PlayState);
+			Assert.True(zone.PlayFile(QueenLive, PlayMode.Replace, 0));
+			Assert.Equal(new[] {"We Will Rock You"}, Names(zone.CurrentPlaylist));
+			Assert.True(zone.PlayLibrary(@"Media Library\Genres\Pop", 1, PlayMode.Replace));
+			Assert.Equal(new[] {"Waterloo"}, Names(zone.CurrentPlaylist));
+		}
+
+		[Fact]
+		public void ShowsWhatIsPlayingNow()
+		{
+			Start();
+			Assert.Null(zone.CurrentItem);
+			zone.PlayLibrary(Gold, -1, PlayMode.Replace);
+			MBItem current = zone.CurrentItem;
+			Assert.Equal("Dancing Queen", current.Name);
+			Assert.Same(current, zone.CurrentItem);
+			zone.PlaylistPosition = 1;
+			Assert.Equal(1, zone.PlaylistPosition);
+			Assert.Equal("Waterloo", zone.CurrentItem.Name);
+			Assert.Equal(Gold1, zone.GetCurrentPlaylistItem(0).Filename);
+			Assert.Null(zone.GetCurrentPlaylistItem(2));
+			Assert.Equal(2, zone.CurrentPlaylistLength);
+		}
+
+		[Fact]
+		public void DrivesTransport()
+		{
+			Start();
+			MBPlayback playback = zone.Playback;
+			zone.PlayLibrary(Gold, -1, PlayMode.Replace);
+			playback.Pause();
+			Assert.False(playback.PlayState);
+			playback.PlayState = true;
+			Assert.True(playback.PlayState);
+			playback.NextTrack();
+			Assert.Equal("Waterloo", zone.CurrentItem.Name);
+			playback.PreviousTrack();
+			Assert.Equal("Dancing Queen", zone.CurrentItem.Name);
+			playback.TrackPosition = 120;
+			Assert.InRange(playback.TrackPosition, 119, 120);
+			playback.ContinuousState = true;
+			Assert.True(playback.ContinuousState);
+			playback.Stop();
+			Assert.False(playback.PlayState);
+			playback.Play();
+			playback.PlayState = false;
+			Assert.False(playback.PlayState);
+		}
+
+		[Fact]
+		public void ScalesVolumeAndBalanceAndRestoresVolumeOnUnmute()
+		{
+			Start();
+			MBMixer mixer = zone.Mixer;
+			mixer.Volume = 50;
+			Assert.Equal(49, mixer.Volume);
+			mixer.Balance = -50;
+			Assert.Equal(-49, mixer.Balance);
+			mixer.Mute = true;
+			Assert.True(mixer.Mute);
+			Assert.Equal(0, mixer.Volume);
+			mixer.Mute = false;
+			Assert.Equal(49, mixer.Volume);
+			mixer.ShuffleState = true;
+			Assert.True(mixer.ShuffleState);
+		}
+
+		[Fact]
+		public void RatesTheCurrentItem()
+		{
+			Start();
+			zone.PlayLibrary(Gold, -1, PlayMode.Replace);
+			zone.CurrentItem.Rating = 3;
+			zone.Playback.NextTrack();
+			Assert.Equal(0, zone.CurrentItem.Rating);
+			zone.Playback.PreviousTrack();
+			Assert.Equal(3, zone.CurrentItem.Rating);
+		}
+	}
+}
