@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Threading;
 using com.Jallalia;
-using com.Jallalia.iMon.Interface;
 using com.Jallalia.MediaBridge.Plugin;
 
 namespace com.Jallalia.MediaBridge.Plugin.WMP

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Diagnostics;
 using com.Jallalia;
 using com.Jallalia.MediaBridge.Plugin;
-using com.Jallalia.iMon.Interface;
 
 namespace com.Jallalia.MediaBridge.Plugin.WMP
 {
@@ -44,7 +43,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WMP
 
 		/// <summary>
 		/// number of -1 inserts every item; any other value inserts only mediaItems[number] and
-		/// must be a valid index. The method always returns false, even when items were inserted.
+		/// must be a valid index.
 		/// </summary>
 		public bool Play(PlayMode mode,int number)
 		{
@@ -123,7 +122,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WMP
 				player.controls.play();
 			}
 		 
-			return false;
+			return true;
 		}
 
 		public MBItem this[int index]
@@ -608,8 +607,8 @@ namespace com.Jallalia.MediaBridge.Plugin.WMP
 			int count = items.count;
 			if (count > 0)
 			{
-				// Only the first library match for the path is queued. The result is always false.
-				new PluginPlaylist(this,player,new WMPLib.IWMPMedia[]{items[0]}).Play(mode);
+				// Only the first library match for the path is queued.
+				return new PluginPlaylist(this,player,new WMPLib.IWMPMedia[]{items[0]}).Play(mode);
 			}	
 			return false;
 		}
