@@ -153,8 +153,8 @@ namespace MediaJukebox
 		}
 
 		/// <summary>
-		/// Path levels are separated by backslashes: "Media Library" holds Albums, Artists and
-		/// Genres, "Playlists" the playlists. Null for a path that names no view.
+		/// Path levels are separated by backslashes: "" is the top, "Media Library" holds Albums,
+		/// Artists and Genres, "Playlists" the playlists. Null for a path that names no view.
 		/// </summary>
 		public MJViewItemAutomation GetViewItem(string path)
 		{
@@ -166,7 +166,7 @@ namespace MediaJukebox
 					new MJViewItemAutomation(this, "Genres", library, genre, album) }),
 				new MJViewItemAutomation(this, "Playlists", new MJFileAutomation[0], playlists.All.Select(p => new MJViewItemAutomation(this, p.Name, p.Files)).ToArray()) });
 			MJViewItemAutomation view = root;
-			foreach(string level in path.Split('\\'))
+			foreach(string level in path.Split(new char[] {'\\'}, StringSplitOptions.RemoveEmptyEntries))
 			{
 				view = view.Children.FirstOrDefault(c => c.GetName() == level);
 				if(view == null)

@@ -1,0 +1,216 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using com.Jallalia.MediaBridge;
+
+namespace BridgeHost
+{
+	/// <summary>
+	/// Does a host's part: loads the bridge assembly named on the command line from this program's
+	/// folder, starts it on a small form, then reads commands from standard input, one a line with
+	/// arguments separated by '|', and prints each result. See the README for the commands.
+	/// </summary>
+	public static class Program
+	{
+		private static MBBridge bridge;
+		private static MBInstance instance;
+
+		public static int Main(string[] args)
+		{
+			if(args.Length != 1)
+			{
+				Console.Error.WriteLine("usage: BridgeHost <bridge assembly file>, e.g. com.Jallalia.MediaBridge.Plugin.WinAmp.dll");
+				return 2;
+			}
+			Assembly assembly = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, args[0]));
+			Type type = assembly.GetExportedTypes().First(t => typeof(MBBridge).IsAssignableFrom(t) && !t.IsAbstract);
+			bridge = (MBBridge) Activator.CreateInstance(type);
+			Form form = new Form { Text = bridge.Name, Width = 320, Height = 120 };
+			form.Show();
+			Console.WriteLine("Initialize: " + bridge.Initialize(form));
+			if(bridge.UseCache)
+				bridge.RefreshCache();
+			instance = bridge.CreateInstance();
+			string line;
+			while((line = Console.ReadLine()) != null && line.Trim() != "quit")
+			{
+				if(line.Trim().Length == 0)
+					continue;
+				try
+				{
+					Run(line.Trim().Split('|'));
+				}
+				catch(Exception e)
+				{
+					Console.WriteLine("error: " + e.Message);
+				}
+			}
+			instance.Close();
+			try
+			{
+				bridge.Uninitialize();
+			}
+			catch(Exception e)
+			{
+				Console.WriteLine("error: " + e.Message);
+			}
+			return 0;
+		}
+
+		private static void Run(string[] a)
+		{
+			MBZone zone = instance.CurrentZone;
+			MBPlayback playback = zone.Playback;
+			MBMixer mixer = zone.Mixer;
+			switch(a[0])
+			{
+				case "library": Print(instance.GetLibrary(a[1])); break;
+				case "item": Console.WriteLine(Describe(instance.GetLibraryItem(a[1]))); break;
+				case "gac":
+					MBItem[] items = null;
+					int start = int.Parse(a[2]), count = int.Parse(a[3]), total = 0;
+					instance.FillGAC(ref items, a[1], ref start, ref count, ref total);
+					Console.WriteLine("start " + start + ", " + count + " of " + total);
+					Print(items);
+					break;
+				case "search": Print(instance.SearchLibrary(a[1])); break;
+				case "play":
+					if(a.Length == 1)
+						playback.Play();
+					else
+						Console.WriteLine(zone.PlayLibrary(a[1], int.Parse(a[2]), Mode(a[3])));
+					break;
+				case "playfile": Console.WriteLine(zone.PlayFile(a[1], Mode(a[2]), int.Parse(a[3]))); break;
+				case "now":
+					Print(zone.CurrentPlaylist);
+					Console.WriteLine("position " + zone.PlaylistPosition + " of " + zone.CurrentPlaylistLength + ", current: " + Describe(zone.CurrentItem));
+					break;
+				case "position":
+					if(a.Length > 1)
+						zone.PlaylistPosition = int.Parse(a[1]);
+					Console.WriteLine(zone.PlaylistPosition);
+					break;
+				case "entry": Console.WriteLine(Describe(zone.GetCurrentPlaylistItem(int.Parse(a[1])))); break;
+				case "pause": playback.Pause(); break;
+				case "stop": playback.Stop(); break;
+				case "next": playback.NextTrack(); break;
+				case "previous": playback.PreviousTrack(); break;
+				case "state":
+					if(a.Length > 1)
+						playback.PlayState = bool.Parse(a[1]);
+					Console.WriteLine(playback.PlayState);
+					break;
+				case "seek":
+					if(a.Length > 1)
+						playback.TrackPosition = long.Parse(a[1]);
+					Console.WriteLine(playback.TrackPosition);
+					break;
+				case "repeat":
+					if(a.Length > 1)
+						playback.ContinuousState = bool.Parse(a[1]);
+					Console.WriteLine(playback.ContinuousState);
+					break;
+				case "shuffle":
+					if(a.Length > 1)
+						mixer.ShuffleState = bool.Parse(a[1]);
+					Console.WriteLine(mixer.ShuffleState);
+					break;
+				case "volume":
+					if(a.Length > 1)
+						mixer.Volume = int.Parse(a[1]);
+					Console.WriteLine(mixer.Volume);
+					break;
+				case "mute":
+					if(a.Length > 1)
+						mixer.Mute = bool.Parse(a[1]);
+					Console.WriteLine(mixer.Mute);
+					break;
+				case "balance":
+					if(a.Length > 1)
+						mixer.Balance = int.Parse(a[1]);
+					Console.WriteLine(mixer.Balance);
+					break;
+				case "eq":
+					if(a.Length > 1)
+						mixer.EQOn = bool.Parse(a[1]);
+					Console.WriteLine(mixer.EQOn + ", " + mixer.EQBandCount + " bands");
+					break;
+				case "band":
+					if(a.Length > 2)
+						mixer.SetEQBand(int.Parse(a[1]), int.Parse(a[2]));
+					Console.WriteLine(mixer.GetEQBand(int.Parse(a[1])));
+					break;
+				case "zones":
+					// GetZone makes the zone current, so the current one is chosen again afterwards.
+					string current = zone.Name;
+					Console.WriteLine(instance.ZoneCount + " zones, current: " + current);
+					for(int i = 0; i < instance.ZoneCount; i++)
+						Console.WriteLine("  " + i + " " + instance.GetZone(i).Name);
+					instance.SetZone(current);
+					break;
+				case "zone":
+					int index;
+					if(a[1] == "next")
+						instance.NextZone();
+					else if(a[1] == "previous")
+						instance.PreviousZone();
+					else if(int.TryParse(a[1], out index))
+						instance.CurrentZone = instance.GetZone(index);
+					else if(!instance.SetZone(a[1]))
+						Console.WriteLine("no zone " + a[1]);
+					Console.WriteLine("current: " + instance.CurrentZone.Name);
+					break;
+				case "playlists":
+					foreach(MBUserPlaylist playlist in instance.GetUserPlaylists())
+						Console.WriteLine("  " + playlist.Name);
+					break;
+				case "playlist": Console.WriteLine(instance.GetUserPlaylist(a[1], true).Name); break;
+				case "add":
+					instance.GetUserPlaylist(a[1], true).Add(instance.GetLibrary(a[2]), (PlaylistAddPosition) Enum.Parse(typeof(PlaylistAddPosition), a[3], true));
+					break;
+				case "remove": instance.GetUserPlaylist(a[1], false).Remove(instance.GetLibrary(a[2])); break;
+				case "rename": instance.GetUserPlaylist(a[1], false).Name = a[2]; break;
+				case "rate":
+					MBItem entry = zone.GetCurrentPlaylistItem(int.Parse(a[1]));
+					entry.Rating = int.Parse(a[2]);
+					Console.WriteLine(entry.Rating);
+					break;
+				case "refresh": bridge.RefreshCache(); break;
+				default: Console.WriteLine("unknown command: " + a[0]); break;
+			}
+		}
+
+		private static PlayMode Mode(string name)
+		{
+			return (PlayMode) Enum.Parse(typeof(PlayMode), name, true);
+		}
+
+		private static void Print(MBItem[] items)
+		{
+			for(int i = 0; i < items.Length; i++)
+				Console.WriteLine("  " + i + " " + Describe(items[i]));
+		}
+
+		/// <summary>Name, artist, album and filename; a field that the item cannot give is left empty.</summary>
+		private static string Describe(MBItem item)
+		{
+			if(item == null)
+				return "(none)";
+			return string.Join(" | ", new Func<string>[] { () => item.Name, () => item.Artist, () => item.Album, () => item.Filename }.Select(Field));
+		}
+
+		private static string Field(Func<string> read)
+		{
+			try
+			{
+				return read() ?? "";
+			}
+			catch(Exception)
+			{
+				return "";
+			}
+		}
+	}
+}
