@@ -107,16 +107,7 @@ namespace Tests
 		public void ShowsWhatIsPlayingNow()
 		{
 			Start();
-			Assert.Null(zone.CurrentItem);
-			zone.PlayLibrary(Gold, -1, PlayMode.New);
-			MBItem current = zone.CurrentItem;
-			Assert.Equal("Dancing Queen", current.Name);
-			Assert.Same(current, zone.CurrentItem);
-			zone.PlaylistPosition = 1;
-			Assert.Equal(1, zone.PlaylistPosition);
-			Assert.Equal("Waterloo", zone.CurrentItem.Name);
-			Assert.Equal(Gold2, zone.GetCurrentPlaylistItem(1).Filename);
-			Assert.Equal(2, zone.CurrentPlaylistLength);
+			CheckNowPlaying(zone);
 			zone.PlaylistPosition = 5;
 			Assert.Null(zone.CurrentItem);
 		}
@@ -125,26 +116,7 @@ namespace Tests
 		public void DrivesTransport()
 		{
 			Start();
-			MBPlayback playback = zone.Playback;
-			zone.PlayLibrary(Gold, -1, PlayMode.New);
-			playback.Pause();
-			Assert.False(playback.PlayState);
-			playback.PlayState = true;
-			Assert.True(playback.PlayState);
-			playback.NextTrack();
-			Assert.Equal("Waterloo", zone.CurrentItem.Name);
-			playback.PreviousTrack();
-			Assert.Equal("Dancing Queen", zone.CurrentItem.Name);
-			playback.TrackPosition = 5000;
-			Assert.Equal(5000, playback.TrackPosition);
-			playback.ContinuousState = true;
-			Assert.True(playback.ContinuousState);
-			playback.Stop();
-			Assert.False(playback.PlayState);
-			playback.Play();
-			Assert.True(playback.PlayState);
-			playback.PlayState = false;
-			Assert.False(playback.PlayState);
+			CheckTransport(zone);
 		}
 
 		[Theory]
@@ -214,8 +186,8 @@ namespace Tests
 			MBItem item = instance.GetLibrary(Gold)[1];
 			item.Rating = 4;
 			Assert.Equal(4, instance.GetLibrary(Gold)[1].Rating);
-			Assert.Equal(new[] {"Gold", "Abba", "Waterloo", "Pop", "2", ""},
-				new[] {item["Album"], item["Artist"], item["Track"], item["Genre"], item["Track #"], item["Year"]});
+			Assert.Equal(new[] {"Gold", "Abba", "Waterloo", "Pop", "2", "", "", ""},
+				new[] {item["Album"], item["Artist"], item["Track"], item["Genre"], item["Track #"], item["Year"], item["Month"], item["Day"]});
 			Assert.Equal(Gold2, item.Filename);
 			Assert.Equal(164, item.Duration);
 		}

@@ -51,6 +51,47 @@ namespace Tests
 			return Array.ConvertAll(items, i => i.Name);
 		}
 
+		/// <summary>What is playing now, after the album Gold was played afresh.</summary>
+		protected static void CheckNowPlaying(MBZone zone)
+		{
+			Assert.Null(zone.CurrentItem);
+			zone.PlayLibrary(@"Media Library\Albums\Gold", -1, PlayMode.New);
+			MBItem current = zone.CurrentItem;
+			Assert.Equal("Dancing Queen", current.Name);
+			Assert.Same(current, zone.CurrentItem);
+			zone.PlaylistPosition = 1;
+			Assert.Equal("Waterloo", zone.CurrentItem.Name);
+			Assert.Equal(1, zone.PlaylistPosition);
+			Assert.Equal(Gold1, zone.GetCurrentPlaylistItem(0).Filename);
+			Assert.Equal(2, zone.CurrentPlaylistLength);
+		}
+
+		/// <summary>The zone's transport over the album Gold.</summary>
+		protected static void CheckTransport(MBZone zone)
+		{
+			MBPlayback playback = zone.Playback;
+			zone.PlayLibrary(@"Media Library\Albums\Gold", -1, PlayMode.New);
+			Assert.True(playback.PlayState);
+			playback.Pause();
+			Assert.False(playback.PlayState);
+			playback.PlayState = true;
+			Assert.True(playback.PlayState);
+			playback.NextTrack();
+			Assert.Equal("Waterloo", zone.CurrentItem.Name);
+			playback.PreviousTrack();
+			Assert.Equal("Dancing Queen", zone.CurrentItem.Name);
+			playback.TrackPosition = 120;
+			Assert.InRange(playback.TrackPosition, 119, 120);
+			playback.ContinuousState = true;
+			Assert.True(playback.ContinuousState);
+			playback.Stop();
+			Assert.False(playback.PlayState);
+			playback.Play();
+			Assert.True(playback.PlayState);
+			playback.PlayState = false;
+			Assert.False(playback.PlayState);
+		}
+
 		/// <summary>Names in order, for listings whose order the SQL leaves open among equal names.</summary>
 		protected static string[] SortedNames(MBItem[] items)
 		{

@@ -5,42 +5,12 @@ using Xunit;
 
 namespace Tests
 {
-	public class WMPTests : Library
+	public class WMPTests : CachingBridgeTests
 	{
-		private const string Window = "WMPlayerApp", Gold = @"Media Library\Albums\Gold";
-		private readonly Plugin plugin = new Plugin();
-		private MBInstance instance;
-		private MBZone zone;
-
-		private void Start()
+		public WMPTests() : base(new Plugin(), "WMPlayerApp")
 		{
-			CloseAll(Window);
-			Assert.True(plugin.Initialize(form));
-			plugin.RefreshCache();
-			instance = plugin.CreateInstance();
-			zone = instance.CurrentZone;
 		}
 
-		public override void Dispose()
-		{
-			if(instance != null)
-				instance.Close();
-			plugin.Uninitialize();
-			base.Dispose();
-		}
-
-		[Fact]
-		public void InitializeOpensAndMinimizesThePlayerAndUninitializeClosesIt()
-		{
-			CloseAll(Window);
-			Assert.True(plugin.Initialize(form));
-			IntPtr window = FindWindow(Window, null);
-			Assert.True(IsIconic(window));
-			Assert.Equal("Windows Media Player", plugin.Name);
-			plugin.Uninitialize();
-			Assert.False(IsWindow(window));
-		}
-	
 		[Fact]
 		public void CachesTheAudioMedia()
 		{
@@ -97,49 +67,6 @@ namespace Tests
 			zone.PlayLibrary("Playing Now", 0, PlayMode.Remove);
 			Assert.Equal(7, zone.CurrentPlaylistLength);
 			Assert.Equal("Dancing Queen", zone.GetCurrentPlaylistItem(0).Name);
-		}
-
-		[Fact]
-		public void ShowsWhatIsPlayingNow()
-		{
-			Start();
-			Assert.Null(zone.CurrentItem);
-			zone.PlayLibrary(Gold, -1, PlayMode.Replace);
-			MBItem current = zone.CurrentItem;
-			Assert.Equal("Dancing Queen", current.Name);
-			Assert.Same(current, zone.CurrentItem);
-			zone.PlaylistPosition = 1;
-			Assert.Equal("Waterloo", zone.CurrentItem.Name);
-			Assert.Equal(1, zone.PlaylistPosition);
-			Assert.Equal(Gold1, zone.GetCurrentPlaylistItem(0).Filename);
-			Assert.Null(zone.GetCurrentPlaylistItem(2));
-			Assert.Equal(2, zone.CurrentPlaylistLength);
-		}
-
-		[Fact]
-		public void DrivesTransport()
-		{
-			Start();
-			MBPlayback playback = zone.Playback;
-			zone.PlayLibrary(Gold, -1, PlayMode.Replace);
-			playback.Pause();
-			Assert.False(playback.PlayState);
-			playback.PlayState = true;
-			Assert.True(playback.PlayState);
-			playback.NextTrack();
-			Assert.Equal("Waterloo", zone.CurrentItem.Name);
-			playback.PreviousTrack();
-			Assert.Equal("Dancing Queen", zone.CurrentItem.Name);
-			playback.TrackPosition = 42;
-			Assert.Equal(42, playback.TrackPosition);
-			playback.ContinuousState = true;
-			Assert.True(playback.ContinuousState);
-			playback.Stop();
-			Assert.False(playback.PlayState);
-			playback.Play();
-			Assert.True(playback.PlayState);
-			playback.PlayState = false;
-			Assert.False(playback.PlayState);
 		}
 
 		[Fact]

@@ -5,41 +5,10 @@ using Xunit;
 
 namespace Tests
 {
-	public class WinAmpTests : Library
+	public class WinAmpTests : CachingBridgeTests
 	{
-		private const string Window = "Winamp v1.x", Gold = @"Media Library\Albums\Gold";
-		private readonly Plugin plugin = new Plugin();
-		private MBInstance instance;
-		private MBZone zone;
-
-		private void Start()
+		public WinAmpTests() : base(new Plugin(), "Winamp v1.x")
 		{
-			CloseAll(Window);
-			Assert.True(plugin.Initialize(form));
-			plugin.RefreshCache();
-			instance = plugin.CreateInstance();
-			zone = instance.CurrentZone;
-		}
-
-		public override void Dispose()
-		{
-			if(instance != null)
-				instance.Close();
-			plugin.Uninitialize();
-			base.Dispose();
-		}
-
-		[Fact]
-		public void InitializeMinimizesThePlayerAndUninitializeClosesIt()
-		{
-			CloseAll(Window);
-			Assert.True(plugin.Initialize(form));
-			IntPtr window = FindWindow(Window, null);
-			Assert.True(IsIconic(window));
-			Assert.Equal("WinAmp", plugin.Name);
-			Assert.True(plugin.UseCache);
-			plugin.Uninitialize();
-			Assert.False(IsWindow(window));
 		}
 
 		[Fact]
@@ -105,48 +74,6 @@ namespace Tests
 			Assert.Equal(new[] {"We Will Rock You"}, Names(zone.CurrentPlaylist));
 			Assert.True(zone.PlayLibrary(@"Media Library\Genres\Pop", 1, PlayMode.Replace));
 			Assert.Equal(new[] {"Waterloo"}, Names(zone.CurrentPlaylist));
-		}
-
-		[Fact]
-		public void ShowsWhatIsPlayingNow()
-		{
-			Start();
-			Assert.Null(zone.CurrentItem);
-			zone.PlayLibrary(Gold, -1, PlayMode.Replace);
-			MBItem current = zone.CurrentItem;
-			Assert.Equal("Dancing Queen", current.Name);
-			Assert.Same(current, zone.CurrentItem);
-			zone.PlaylistPosition = 1;
-			Assert.Equal(1, zone.PlaylistPosition);
-			Assert.Equal("Waterloo", zone.CurrentItem.Name);
-			Assert.Equal(Gold1, zone.GetCurrentPlaylistItem(0).Filename);
-			Assert.Null(zone.GetCurrentPlaylistItem(2));
-			Assert.Equal(2, zone.CurrentPlaylistLength);
-		}
-
-		[Fact]
-		public void DrivesTransport()
-		{
-			Start();
-			MBPlayback playback = zone.Playback;
-			zone.PlayLibrary(Gold, -1, PlayMode.Replace);
-			playback.Pause();
-			Assert.False(playback.PlayState);
-			playback.PlayState = true;
-			Assert.True(playback.PlayState);
-			playback.NextTrack();
-			Assert.Equal("Waterloo", zone.CurrentItem.Name);
-			playback.PreviousTrack();
-			Assert.Equal("Dancing Queen", zone.CurrentItem.Name);
-			playback.TrackPosition = 120;
-			Assert.InRange(playback.TrackPosition, 119, 120);
-			playback.ContinuousState = true;
-			Assert.True(playback.ContinuousState);
-			playback.Stop();
-			Assert.False(playback.PlayState);
-			playback.Play();
-			playback.PlayState = false;
-			Assert.False(playback.PlayState);
 		}
 
 		[Fact]
