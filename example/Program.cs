@@ -87,51 +87,19 @@ namespace BridgeHost
 					Print(zone.CurrentPlaylist);
 					Console.WriteLine("position " + zone.PlaylistPosition + " of " + zone.CurrentPlaylistLength + ", current: " + Describe(zone.CurrentItem));
 					break;
-				case "position":
-					if(a.Length > 1)
-						zone.PlaylistPosition = int.Parse(a[1]);
-					Console.WriteLine(zone.PlaylistPosition);
-					break;
+				case "position": Value(a, () => zone.PlaylistPosition, v => zone.PlaylistPosition = v, int.Parse); break;
 				case "entry": Console.WriteLine(Describe(zone.GetCurrentPlaylistItem(int.Parse(a[1])))); break;
 				case "pause": playback.Pause(); break;
 				case "stop": playback.Stop(); break;
 				case "next": playback.NextTrack(); break;
 				case "previous": playback.PreviousTrack(); break;
-				case "state":
-					if(a.Length > 1)
-						playback.PlayState = bool.Parse(a[1]);
-					Console.WriteLine(playback.PlayState);
-					break;
-				case "seek":
-					if(a.Length > 1)
-						playback.TrackPosition = long.Parse(a[1]);
-					Console.WriteLine(playback.TrackPosition);
-					break;
-				case "repeat":
-					if(a.Length > 1)
-						playback.ContinuousState = bool.Parse(a[1]);
-					Console.WriteLine(playback.ContinuousState);
-					break;
-				case "shuffle":
-					if(a.Length > 1)
-						mixer.ShuffleState = bool.Parse(a[1]);
-					Console.WriteLine(mixer.ShuffleState);
-					break;
-				case "volume":
-					if(a.Length > 1)
-						mixer.Volume = int.Parse(a[1]);
-					Console.WriteLine(mixer.Volume);
-					break;
-				case "mute":
-					if(a.Length > 1)
-						mixer.Mute = bool.Parse(a[1]);
-					Console.WriteLine(mixer.Mute);
-					break;
-				case "balance":
-					if(a.Length > 1)
-						mixer.Balance = int.Parse(a[1]);
-					Console.WriteLine(mixer.Balance);
-					break;
+				case "state": Value(a, () => playback.PlayState, v => playback.PlayState = v, bool.Parse); break;
+				case "seek": Value(a, () => playback.TrackPosition, v => playback.TrackPosition = v, long.Parse); break;
+				case "repeat": Value(a, () => playback.ContinuousState, v => playback.ContinuousState = v, bool.Parse); break;
+				case "shuffle": Value(a, () => mixer.ShuffleState, v => mixer.ShuffleState = v, bool.Parse); break;
+				case "volume": Value(a, () => mixer.Volume, v => mixer.Volume = v, int.Parse); break;
+				case "mute": Value(a, () => mixer.Mute, v => mixer.Mute = v, bool.Parse); break;
+				case "balance": Value(a, () => mixer.Balance, v => mixer.Balance = v, int.Parse); break;
 				case "eq":
 					if(a.Length > 1)
 						mixer.EQOn = bool.Parse(a[1]);
@@ -180,6 +148,14 @@ namespace BridgeHost
 				case "refresh": bridge.RefreshCache(); break;
 				default: Console.WriteLine("unknown command: " + a[0]); break;
 			}
+		}
+
+		/// <summary>Sets the value when the command has an argument, then reads it.</summary>
+		private static void Value<T>(string[] a, Func<T> read, Action<T> set, Func<string, T> parse)
+		{
+			if(a.Length > 1)
+				set(parse(a[1]));
+			Console.WriteLine(read());
 		}
 
 		private static PlayMode Mode(string name)
