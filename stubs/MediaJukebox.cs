@@ -228,12 +228,17 @@ namespace MediaJukebox
 		public bool Continuous { get; set; }
 		public bool Shuffle { get; set; }
 
-		/// <summary>Inserts the library file with that filename; a position past the end appends.</summary>
 		public void AddFile(string filename, int position)
+		{
+			Insert(Files, library, filename, position);
+		}
+
+		/// <summary>Inserts the library file with that filename into a list; a position past the end appends.</summary>
+		internal static void Insert(List<MJFileAutomation> files, List<MJFileAutomation> library, string filename, int position)
 		{
 			MJFileAutomation file = library.FirstOrDefault(f => f.Filename == filename);
 			if(file != null)
-				Files.Insert(Math.Max(0, Math.Min(position, Files.Count)), file);
+				files.Insert(Math.Max(0, Math.Min(position, files.Count)), file);
 		}
 
 		public void RemoveFile(int index)
@@ -450,9 +455,7 @@ namespace MediaJukebox
 
 		public void AddFile(string filename, int position)
 		{
-			MJFileAutomation file = player.Library.FirstOrDefault(f => f.Filename == filename);
-			if(file != null)
-				Files.Insert(Math.Max(0, Math.Min(position, Files.Count)), file);
+			MJCurPlaylistAutomation.Insert(Files, player.Library, filename, position);
 		}
 
 		public void RemoveFile(string filename)
