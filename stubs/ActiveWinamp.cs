@@ -169,8 +169,8 @@ namespace ActiveWinamp
 		}
 
 		/// <summary>
-		/// Terms `field = "value"` (equal) and `field has "value"` (contains, ignoring case), joined by
-		/// and (first) and or; an empty query matches every track. The matches come last-added first,
+		/// Terms `field = "value"` (equal) and `field has "value"` (contains), both ignoring case, joined
+		/// by and (first) and or; an empty query matches every track. The matches come last-added first,
 		/// in an array whose lower bound is 1.
 		/// </summary>
 		public object RunQueryArray(string query)
@@ -182,7 +182,7 @@ namespace ActiveWinamp
 					alternatives.Add(new List<Func<MediaItem, bool>>());
 				string field = m.Groups[2].Value, value = m.Groups[4].Value;
 				if(m.Groups[3].Value == "=")
-					alternatives.Last().Add(i => i.Field(field) == value);
+					alternatives.Last().Add(i => string.Equals(i.Field(field), value, StringComparison.OrdinalIgnoreCase));
 				else
 					alternatives.Last().Add(i => i.Field(field).IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0);
 			}

@@ -35,6 +35,7 @@ namespace Tests
 			Assert.Equal(new[] {"Gold", "Hits --[Abba]", "Hits --[Queen]"}, SortedNames(instance.GetLibrary(@"Media Library\Genres\Pop")));
 			Assert.Equal(new[] {"Dancing Queen", "Waterloo"}, Names(instance.GetLibrary(@"Media Library\Genres\Pop\Gold")));
 			Assert.Equal(new[] {"Bohemian Rhapsody"}, Names(instance.GetLibrary(@"Media Library\Genres\Pop\Hits --[Queen]")));
+			Assert.Equal(new[] {"We Will Rock You"}, Names(instance.GetLibrary(@"Media Library\Genres\Rock N Roll\Live")));
 			Assert.Empty(instance.GetLibrary("Playlists"));
 			MBItem album = instance.GetLibraryItem(@"Media Library\Albums\Hits --[Queen]");
 			Assert.Equal(new[] {"Hits --[Queen]", "Queen", "Hits", "Pop"}, new[] {album.Name, album.Artist, album.Album, album["Genre"]});

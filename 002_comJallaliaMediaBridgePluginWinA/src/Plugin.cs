@@ -433,7 +433,8 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                     query = query + " and ";
                 query = query + "Album = \"" + album + "\"";
             }
-            // This filters the same way as GetTracksForArtistAlbum, using genre instead of artist.
+            // This filters the same way as GetTracksForArtistAlbum, using genre instead of artist,
+            // but compares the genre ignoring case, as the cache lists it in its own spelling.
             Array tracks = (Array)library.RunQueryArray(query);
             System.Collections.ArrayList tmp = new System.Collections.ArrayList();
 
@@ -446,7 +447,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                 if (b == null)
                     b = "";
 
-                if (ge.Equals(genre) && (album == null || b.Equals(album)))
+                if (ge.Equals(genre, StringComparison.OrdinalIgnoreCase) && (album == null || b.Equals(album)))
                     tmp.Add(mi);
             }
 
@@ -475,8 +476,8 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                     query = query + " and ";
                 query = query + "Album = \"" + album + "\"";
             }
-            // This filters the same way as the two-field lookups, but requires genre, artist and
-            // album to match exactly.
+            // This filters the same way as the two-field lookups, but requires artist and album to
+            // match exactly and the genre to match ignoring case.
             Array tracks = (Array)library.RunQueryArray(query);
             System.Collections.ArrayList tmp = new System.Collections.ArrayList();
 
@@ -492,7 +493,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                 if (a == null)
                     a = "";
 
-                if (ge.Equals(genre) && a.Equals(artist) && b.Equals(album))
+                if (ge.Equals(genre, StringComparison.OrdinalIgnoreCase) && a.Equals(artist) && b.Equals(album))
                     tmp.Add(mi);
             }
 
