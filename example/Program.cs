@@ -67,7 +67,12 @@ namespace BridgeHost
 			switch(a[0])
 			{
 				case "library": Print(instance.GetLibrary(a[1])); break;
-				case "item": Console.WriteLine(Describe(instance.GetLibraryItem(a[1]))); break;
+				case "item":
+					MBItem item = instance.GetLibraryItem(a[1]);
+					Console.WriteLine(Describe(item));
+					if(item != null)
+						Console.WriteLine("cover: " + Field(() => item.AlbumCover));
+					break;
 				case "gac":
 					MBItem[] items = null;
 					int start = int.Parse(a[2]), count = int.Parse(a[3]), total = 0;
@@ -84,10 +89,15 @@ namespace BridgeHost
 					break;
 				case "playfile": Console.WriteLine(zone.PlayFile(a[1], Mode(a[2]), int.Parse(a[3]))); break;
 				case "now":
+					// Here and in "position" the current item is read first: WMP's PlaylistPosition looks up
+					// the item that its CurrentItem read last.
 					Print(zone.CurrentPlaylist);
-					Console.WriteLine("position " + zone.PlaylistPosition + " of " + zone.CurrentPlaylistLength + ", current: " + Describe(zone.CurrentItem));
+					string currentItem = Describe(zone.CurrentItem);
+					Console.WriteLine("position " + zone.PlaylistPosition + " of " + zone.CurrentPlaylistLength + ", current: " + currentItem);
 					break;
-				case "position": Value(a, () => zone.PlaylistPosition, v => zone.PlaylistPosition = v, int.Parse); break;
+				case "position":
+					Value(a, () => { Describe(zone.CurrentItem); return zone.PlaylistPosition; }, v => zone.PlaylistPosition = v, int.Parse);
+					break;
 				case "entry": Console.WriteLine(Describe(zone.GetCurrentPlaylistItem(int.Parse(a[1])))); break;
 				case "pause": playback.Pause(); break;
 				case "stop": playback.Stop(); break;
@@ -134,7 +144,7 @@ namespace BridgeHost
 					foreach(MBUserPlaylist playlist in instance.GetUserPlaylists())
 						Console.WriteLine("  " + playlist.Name);
 					break;
-				case "playlist": Console.WriteLine(instance.GetUserPlaylist(a[1], true).Name); break;
+				case "playlist": Console.WriteLine(instance.GetUserPlaylist(a[1], true)?.Name ?? "(none)"); break;
 				case "add":
 					instance.GetUserPlaylist(a[1], true).Add(instance.GetLibrary(a[2]), (PlaylistAddPosition) Enum.Parse(typeof(PlaylistAddPosition), a[3], true));
 					break;
