@@ -96,7 +96,7 @@ namespace BridgeHost
 					Console.WriteLine("position " + zone.PlaylistPosition + " of " + zone.CurrentPlaylistLength + ", current: " + currentItem);
 					break;
 				case "position":
-					Value(a, () => { Describe(zone.CurrentItem); return zone.PlaylistPosition; }, v => zone.PlaylistPosition = v, int.Parse);
+					Value(a, () => { MBItem read = zone.CurrentItem; return zone.PlaylistPosition; }, v => zone.PlaylistPosition = v, int.Parse);
 					break;
 				case "entry": Console.WriteLine(Describe(zone.GetCurrentPlaylistItem(int.Parse(a[1])))); break;
 				case "pause": playback.Pause(); break;
