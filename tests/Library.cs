@@ -90,6 +90,8 @@ namespace Tests
 			Assert.True(playback.PlayState);
 			playback.PlayState = false;
 			Assert.False(playback.PlayState);
+			playback.PlayState = false;
+			Assert.False(playback.PlayState);
 		}
 
 		/// <summary>Names in order, for listings whose order the SQL leaves open among equal names.</summary>

@@ -18,7 +18,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
 
 			// Names in a folder are stored as "path\name", the same form GetUserPlaylist splits on
 			// its last backslash.
-			if(playlist.Path!=null)
+			if(!string.IsNullOrEmpty(playlist.Path))
 				name=playlist.Path+"\\"+playlist.Name;
 			else
 				name=playlist.Name;
@@ -38,8 +38,9 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
 			}
 			set
 			{
-				// Only the playlist is renamed; the stored name keeps its old value.
+				// The stored name keeps its folder part.
 				playlist.Name=value;
+				name=name.Substring(0,name.LastIndexOf('\\')+1)+value;
 			}
 		}
 

@@ -321,7 +321,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
 					else
 						mjpb.Play();
 				}
-				else
+				else if(mjpb.State!=MJPlaybackStates.PLAYSTATE_PAUSED)
 					mjpb.Pause();
 			}
 		}
