@@ -99,12 +99,15 @@ namespace Tests
 		public void RatesTheCurrentItem()
 		{
 			Start();
+			instance.GetLibrary(Gold)[1].Rating = 4;
 			zone.PlayLibrary(Gold, -1, PlayMode.Replace);
 			zone.CurrentItem.Rating = 3;
+			Assert.Equal(4, zone.GetCurrentPlaylistItem(1).Rating);
 			zone.Playback.NextTrack();
-			Assert.Equal(0, zone.CurrentItem.Rating);
+			Assert.Equal(4, zone.CurrentItem.Rating);
 			zone.Playback.PreviousTrack();
 			Assert.Equal(3, zone.CurrentItem.Rating);
 		}
+
 	}
 }

@@ -58,9 +58,9 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
             set
             {
             	rating = value;
-                // This writes to the media object last resolved by CurrentItem, not necessarily to
-                // the item whose Rating was set.
-                media.Rating = (byte)value;
+                // This writes to the media object last resolved by CurrentItem, if there is one.
+                if (media != null)
+                    media.Rating = (byte)value;
             }
         }
 
@@ -75,8 +75,9 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                 if (value)
                 {
                     // The raw 0-255 volume is kept so that unmuting restores the exact previous
-                    // level. Muting twice in a row overwrites the stored value with 0.
-                    stored_volume = winamp.Volume;
+                    // level. Muting while already muted keeps the stored value.
+                    if (winamp.Volume != 0)
+                        stored_volume = winamp.Volume;
                     winamp.Volume = 0;
                 }
                 else
@@ -199,11 +200,11 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
         {
             get
             {
-                return plugin.Rating;
+                return (int)media.Rating;
             }
             set
             {
-                plugin.Rating = value;
+                media.Rating = (byte)value;
             }
         }
 
@@ -515,11 +516,10 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
 
 		public override MBItem[] SearchLibrary(string query)
 		{
-            // The query must be non-empty, since its first character is read. A leading '?' passes
-            // the rest to the library unchanged as a raw query. Anything else is wrapped into a
-            // "has" match over album, title, genre and artist, with the same text in each of the
-            // four places.
-            if (query[0] != '?')
+            // A leading '?' passes the rest to the library unchanged as a raw query. Anything else,
+            // an empty query too, is wrapped into a "has" match over album, title, genre and
+            // artist, with the same text in each of the four places.
+            if (!query.StartsWith("?"))
                 query = String.Format("album has \"{0}\" or title has \"{0}\" or genre has \"{0}\" or artist has \"{0}\"", query);
             else
                 query = query.Substring(1);
@@ -650,7 +650,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
             set 
             {
                 MBItem item = this.Plugin.CurrentItem;
-                if (item != null)
+                if (item != null && item.Duration > 0)
                     winamp.Position = (int)(value * 356000L / item.Duration);
             }
         }
