@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using com.Jallalia.MediaBridge;
 using com.Jallalia.MediaBridge.Plugin.WMP;
 using Xunit;
@@ -67,6 +68,13 @@ namespace Tests
 			zone.PlayLibrary("Playing Now", 0, PlayMode.Remove);
 			Assert.Equal(7, zone.CurrentPlaylistLength);
 			Assert.Equal("Dancing Queen", zone.GetCurrentPlaylistItem(0).Name);
+			// Replace, while the player plays its auto playlist, queues only the new items and leaves
+			// that playlist as it was.
+			WMPLib.IWMPPlayer4 player = (WMPLib.IWMPPlayer4) typeof(Plugin).GetField("wmp_player", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin);
+			player.currentPlaylist = player.playlistCollection.getByName("All Music").Item(0);
+			Assert.True(zone.PlayLibrary(Gold, -1, PlayMode.Replace));
+			Assert.Equal(new[] {"Dancing Queen", "Waterloo"}, Names(zone.CurrentPlaylist));
+			Assert.Equal(6, instance.GetLibrary(@"Playlists\Auto Playlists\All Music").Length);
 		}
 
 		[Fact]

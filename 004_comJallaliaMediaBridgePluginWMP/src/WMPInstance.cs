@@ -53,8 +53,8 @@ namespace com.Jallalia.MediaBridge.Plugin.WMP
 			}
 
 			// A non-empty PlaylistType means the current playlist is a named one. In Replace mode
-			// its items are copied into a new playlist, and that copy is played and then cleared
-			// further down.
+			// its items are copied into a new playlist, and that copy is played and then cleared,
+			// so that the named playlist keeps its items and only the new ones are queued.
 			string type = player.currentPlaylist.getItemInfo("PlaylistType"); 
 
 			if (type.Length > 0 && mode == PlayMode.Replace)
@@ -80,6 +80,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WMP
 
 				player.currentPlaylist = playlist;
 				player.controls.play();
+				playlist.clear();
 			}
 			else
 			{
