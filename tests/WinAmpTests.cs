@@ -1,6 +1,10 @@
 using System;
+using System.IO;
+using System.Linq;
 using com.Jallalia.MediaBridge;
 using com.Jallalia.MediaBridge.Plugin.WinAmp;
+using Mono.Data.Sqlite;
+using Mono.Unix;
 using Xunit;
 
 namespace Tests
@@ -19,6 +23,20 @@ namespace Tests
 			Assert.Equal(new[] {"(Unknown)", "Abba", "Queen"}, Names(instance.GetLibrary(@"Media Library\Artists")));
 			plugin.RefreshCache();
 			Assert.Equal(new[] {"(Unknown)", "Gold", "Hits --[Abba]", "Hits --[Queen]", "Live"}, SortedNames(instance.GetLibrary(@"Media Library\Albums")));
+			// A reader on another connection keeps the tables from being dropped: the refresh fails
+			// (after the database's 30 s wait) and still closes its connection.
+			int open = OpenFiles("cache.mdb");
+			using(SqliteConnection other = new SqliteConnection("Data Source=cache.mdb"))
+			{
+				other.Open();
+				using(SqliteCommand read = new SqliteCommand("select name from track", other))
+				using(SqliteDataReader reader = read.ExecuteReader())
+				{
+					reader.Read();
+					Assert.ThrowsAny<Exception>(() => plugin.RefreshCache());
+				}
+			}
+			Assert.Equal(open, OpenFiles("cache.mdb"));
 		}
 
 		[Fact]
@@ -109,5 +127,10 @@ namespace Tests
 			Assert.Equal(3, zone.CurrentItem.Rating);
 		}
 
+		/// <summary>How many of this process's open files are the named file.</summary>
+		private static int OpenFiles(string name)
+		{
+			return Directory.GetFiles("/proc/self/fd").Count(fd => (UnixPath.TryReadLink(fd) ?? "").EndsWith("/" + name));
+		}
 	}
 }

@@ -160,8 +160,8 @@ namespace com.Jallalia.MediaBridge.Plugin
 		public CachingPluginInstance()
 		{
 			// Uses the same relative file as CachingPlugin.OpenCache; both must point at the same
-			// database. If opening fails, only a message is shown, the connection stays closed,
-			// and later queries throw.
+			// database. If opening fails, a message is shown and the error is passed on to the
+			// caller.
 			connection = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0; Data Source=cache.mdb");
 			try
 			{
@@ -170,6 +170,7 @@ namespace com.Jallalia.MediaBridge.Plugin
 			catch(Exception ex)
 			{
 				MessageBox.Show(ex.ToString());
+				throw;
 			}
 		}
 
@@ -808,7 +809,8 @@ namespace com.Jallalia.MediaBridge.Plugin
 			try
 			{
 				// Every refresh starts from empty tables, even right after OpenCache has just
-				// created them. The first error ends the drops and is ignored.
+				// created them. The first error ends the drops and is ignored; CreateTables then
+				// fails on a table that is still there, and the connection is closed all the same.
 				command.CommandText = "drop table track";
 				command.ExecuteNonQuery();
 				command.CommandText = "drop table genre";
@@ -823,9 +825,15 @@ namespace com.Jallalia.MediaBridge.Plugin
 			catch(Exception)
 			{
 			}
-			CreateTables();
-			Cache();
-			CloseCache();
+			try
+			{
+				CreateTables();
+				Cache();
+			}
+			finally
+			{
+				CloseCache();
+			}
 		}
 
 		protected void CreateTables()
@@ -1036,11 +1044,12 @@ namespace com.Jallalia.MediaBridge.Plugin
 			catch(Exception exc)
 			{
 				// Errors outside the per-row handlers, such as from GetItemsToCache, stop caching.
-				// Rows already written stay, and the window is still hidden.
+				// Rows already written stay, and the window is still hidden and disposed.
 				System.Diagnostics.Trace.WriteLine(exc.ToString());
 				MessageBox.Show("There was an error caching your media library, please send the NetRemoteServer.log file to support@vendor.example");
 			}
 			progress.Hide();
+			progress.Dispose();
 		}
 	
 		protected void CloseCache()
