@@ -69,7 +69,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WMP
 				{
 					wmp_player.playerApplication.switchToControl();
 				}
-				NativeWindows.PostMessage(hwndToClose, (uint) NativeWindows.WM.WM_CLOSE, (UIntPtr) 0, (IntPtr) 0);
+				NativeWindows.PostMessage(hwndToClose, NativeWindows.WM_CLOSE, (UIntPtr) 0, (IntPtr) 0);
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WMP
 
 
 				if (hwndToClose != IntPtr.Zero && ShouldHidePlayer)
-					NativeWindows.ShowWindowAsync(hwnd, (int)NativeWindows.WindowShowStyle.ShowMinNoActive);
+					NativeWindows.ShowWindowAsync(hwnd, (int)NativeWindows.ShowWindowCommands.ShowMinNoActive);
 
 			}
 

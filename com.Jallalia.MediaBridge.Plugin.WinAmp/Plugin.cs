@@ -128,7 +128,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
         public override void Uninitialize()
         {
             if (hwndToClose != IntPtr.Zero)
-                NativeWindows.PostMessage(hwndToClose, (uint)NativeWindows.Messages.WM_CLOSE,(UIntPtr)0 , (IntPtr)0);
+                NativeWindows.PostMessage(hwndToClose, NativeWindows.WM_CLOSE,(UIntPtr)0 , (IntPtr)0);
             winamp = null;
         }
 

@@ -10,22 +10,7 @@ namespace com.Jallalia
 	{
 		public const uint WM_CLOSE = 0x10;
 
-		public enum Messages : uint
-		{
-			WM_CLOSE = 0x10
-		}
-
-		public enum WM : uint
-		{
-			WM_CLOSE = 0x10
-		}
-
 		public enum ShowWindowCommands
-		{
-			ShowMinNoActive = 7
-		}
-
-		public enum WindowShowStyle
 		{
 			ShowMinNoActive = 7
 		}

@@ -43,7 +43,7 @@ namespace Tests
 		protected static void CloseAll(string windowClass)
 		{
 			for(IntPtr h = FindWindow(windowClass, null); h != IntPtr.Zero; h = FindWindow(windowClass, null))
-				PostMessage(h, 0x10, UIntPtr.Zero, IntPtr.Zero);
+				PostMessage(h, com.Jallalia.NativeWindows.WM_CLOSE, UIntPtr.Zero, IntPtr.Zero);
 		}
 
 		protected static string[] Names(MBItem[] items)
