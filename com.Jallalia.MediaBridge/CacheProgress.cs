@@ -105,7 +105,7 @@ namespace com.Jallalia.MediaBridge
 
 			set
 			{
-				progressBar1.Minimum = (int) value;
+				progressBar1.Minimum = value;
 			}
 		}
 
@@ -118,7 +118,7 @@ namespace com.Jallalia.MediaBridge
 
 			set
 			{
-				progressBar1.Maximum = (int) value;
+				progressBar1.Maximum = value;
 			}
 		}
 
@@ -142,12 +142,12 @@ namespace com.Jallalia.MediaBridge
 		{
 			get
 			{
-				return (int) progressBar1.Step;
+				return progressBar1.Step;
 			}
 
 			set
 			{
-				progressBar1.Step = (int) value;
+				progressBar1.Step = value;
 			}
 		}
 

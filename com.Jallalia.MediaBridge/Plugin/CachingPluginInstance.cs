@@ -42,12 +42,12 @@ namespace com.Jallalia.MediaBridge.Plugin
 		/// </summary>
 		private class Item
 		{
-			public string ac,name,artist;
+			public string cover,name,artist;
 			public Item(OleDbDataReader reader)
 			{
-				ac=null;
+				cover=null;
 				if(!reader.IsDBNull(2))
-					ac = reader.GetString(2);
+					cover = reader.GetString(2);
 				
 				name= null;
 				if(!reader.IsDBNull(1))
@@ -81,23 +81,23 @@ namespace com.Jallalia.MediaBridge.Plugin
 				command.Parameters.AddWithValue("value", value);
 			OleDbDataReader reader = command.ExecuteReader();
 			ArrayList list = new ArrayList();
-			Hashtable htable = new Hashtable();
+			Hashtable nameCounts = new Hashtable();
 			while(reader.Read())
 			{
 				Item item = new Item(reader);
-				if(htable.ContainsKey(item.name))
+				if(nameCounts.ContainsKey(item.name))
 				{
 					// After the first row named UnknownString, later ones are dropped. Its count
 					// stays 1, so it is listed once with no suffix.
 					if(!item.name.Equals(CachingPluginInstance.UnknownString))
 					{
 						list.Add(item);
-						htable[item.name] = (int) htable[item.name] + 1;
+						nameCounts[item.name] = (int) nameCounts[item.name] + 1;
 					}
 				}
 				else
 				{
-					htable.Add(item.name, (int) 1);
+					nameCounts.Add(item.name, 1);
 					list.Add(item);
 				}
 			}
@@ -108,13 +108,13 @@ namespace com.Jallalia.MediaBridge.Plugin
 				Item item = (Item) list[i];
 				// A count above one adds the suffix to every entry with that name, including the
 				// first.
-				if((int)htable[item.name] > 1)
+				if((int)nameCounts[item.name] > 1)
 				{
-					items[i] = new MBStringItem(item.name + " --[" + item.artist + "]", item.ac);
+					items[i] = new MBStringItem(item.name + " --[" + item.artist + "]", item.cover);
 				}
 				else
 				{
-					items[i] = new MBStringItem(item.name, item.ac);
+					items[i] = new MBStringItem(item.name, item.cover);
 				}
 			}
 			return items;
@@ -274,13 +274,13 @@ namespace com.Jallalia.MediaBridge.Plugin
 			// Case-insensitive substring match: both sides are upper-cased and the query is
 			// wrapped in %. The same value binds to all four ? in order. A % or _ inside q acts as
 			// a LIKE wildcard.
-			string path = "%" + q.ToUpper() + "%";
+			string pattern = "%" + q.ToUpper() + "%";
 			OleDbCommand command = connection.CreateCommand();
 			command.CommandText = "select genre,artist,album,name,filename from track where ucase(genre) like ? or ucase(artist) like ? or ucase(album) like ? or ucase(name) like ?";
-			command.Parameters.AddWithValue("genre", path);
-			command.Parameters.AddWithValue("artist", path);
-			command.Parameters.AddWithValue("album", path);
-			command.Parameters.AddWithValue("name", path);
+			command.Parameters.AddWithValue("genre", pattern);
+			command.Parameters.AddWithValue("artist", pattern);
+			command.Parameters.AddWithValue("album", pattern);
+			command.Parameters.AddWithValue("name", pattern);
 			OleDbDataReader reader = command.ExecuteReader();
 			ArrayList items = new ArrayList();
 			while(reader.Read())
@@ -460,9 +460,9 @@ namespace com.Jallalia.MediaBridge.Plugin
 			if(tokens.Length == 1 && tokens[0].Equals("Playing Now"))
 			{
 				if(PlayMode.Play == mode)
-					PlaylistPosition = Convert.ToInt32(which);
+					PlaylistPosition = which;
 				else if(PlayMode.Remove == mode)
-					RemovePlaylistFile(Convert.ToInt32(which));
+					RemovePlaylistFile(which);
 			}
 			else if(tokens.Length == 3 && tokens[1].Equals("Albums"))
 			{
@@ -778,9 +778,9 @@ namespace com.Jallalia.MediaBridge.Plugin
 			{
 				if(!createOnError)
 					return false;
-				Catalog catalogObj = new Catalog();
+				Catalog catalog = new Catalog();
 				// Engine Type=5 creates a Jet 4 format file.
-				catalogObj.Create(@"Provider=Microsoft.Jet.OLEDB.4.0; Data Source=cache.mdb;Jet OLEDB:Engine Type=5");
+				catalog.Create(@"Provider=Microsoft.Jet.OLEDB.4.0; Data Source=cache.mdb;Jet OLEDB:Engine Type=5");
 				con.Open();
 				CreateTables();
 				return true;
@@ -871,15 +871,9 @@ namespace com.Jallalia.MediaBridge.Plugin
 		/// Regex evaluator: group 1 (the first word character) is upper-cased and group 2 (the
 		/// rest) is kept. An unmatched optional group yields "", so one-letter words still work.
 		/// </summary>
-		public string ReplaceM(Match m) 
+		public string CapitalizeWord(Match m)
 		{ 
-            string output;
-            string part1;
-        
-            part1 = m.Groups[2].Value;
-            output = m.Groups[1].Value.ToUpper();
-        
-			return output + part1;   
+			return m.Groups[1].Value.ToUpper() + m.Groups[2].Value;
 		}
 
 		/// <summary>
@@ -918,15 +912,15 @@ namespace com.Jallalia.MediaBridge.Plugin
 				Hashtable artists = new Hashtable();
 				Hashtable albums = new Hashtable();
 				Hashtable genres = new Hashtable();
-				string prf;
+				string albumKey;
 				
 				// Together with ToLower, this title-cases each word: "ROCK n ROLL" becomes "Rock N
 				// Roll" and "(Unknown)" stays "(Unknown)". Genres differing only in case therefore
 				// share one row.
-				Regex myRegex = new Regex(@"\b(\w)(\w+)?\b",RegexOptions.IgnoreCase);
+				Regex wordRegex = new Regex(@"\b(\w)(\w+)?\b",RegexOptions.IgnoreCase);
       
 				
-				MatchEvaluator myEvaluator= new MatchEvaluator( ReplaceM);
+				MatchEvaluator capitalizeWord= new MatchEvaluator( CapitalizeWord);
 					  
 
 				foreach(MBItem item in items)
@@ -957,7 +951,7 @@ namespace com.Jallalia.MediaBridge.Plugin
 
 					// The album key uses genre, artist and album as received, before the
 					// UnknownString defaults and the genre casing below.
-					prf=genre+"_"+artist+"_"+album;
+					albumKey=genre+"_"+artist+"_"+album;
 
 					if(cover == null)
 						cover = DBNull.Value;
@@ -968,7 +962,7 @@ namespace com.Jallalia.MediaBridge.Plugin
 					if(artist == null || artist.Length == 0)
 						artist = CachingPluginInstance.UnknownString;
 					genre=genre.ToLower();
-					genre = myRegex.Replace(genre, myEvaluator);
+					genre = wordRegex.Replace(genre, capitalizeWord);
 					
 					if(!genres.ContainsKey(genre))
 					{
@@ -1004,11 +998,11 @@ namespace com.Jallalia.MediaBridge.Plugin
 						}
 					}
 
-					if(!albums.ContainsKey(prf))
+					if(!albums.ContainsKey(albumKey))
 					{
 						try
 						{
-							albums.Add(prf,1);
+							albums.Add(albumKey,1);
 							albumCommand.Parameters.Clear();			
 							albumCommand.Parameters.Add("genre",genre);
 							albumCommand.Parameters.Add("artist",artist);
