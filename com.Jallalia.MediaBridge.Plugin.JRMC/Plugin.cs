@@ -25,7 +25,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
 			}
 		}
 
-		#region IMBBridge Members
+		#region MBBridge Members
 
 		public void RefreshCache()
 		{

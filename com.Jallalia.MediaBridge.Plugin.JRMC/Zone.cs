@@ -51,8 +51,6 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
 				mjpb=parent.JRMC.GetPlayback();
 			}
 
-			int t=mjpl.GetNumberFiles();
-
 			if(parent.SupportsDiscreteZoneMixers)
 			{
 				try
@@ -77,7 +75,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
 			}
 		}
 
-		#region IMBZone Members
+		#region MBZone Members
 
 		public bool PlayFile(string path,PlayMode mode,int param)
 		{
@@ -278,7 +276,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
 
 		#endregion
 
-		#region IMBPlayback Members
+		#region MBPlayback Members
 
 		public long TrackPosition
 		{
@@ -361,7 +359,7 @@ namespace com.Jallalia.MediaBridge.Plugin.JRMC
 
 		#endregion
 
-		#region IMBMixer Members
+		#region MBMixer Members
 
 		public bool ShuffleState
 		{
