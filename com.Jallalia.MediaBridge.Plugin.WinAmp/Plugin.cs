@@ -37,7 +37,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                     else
                     {
                         cur_item = new MediaItem(this, media);
-                        rating = (int)media.Rating;
+                        rating = media.Rating;
                         return cur_item;
                     }
                 }
@@ -200,7 +200,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
         {
             get
             {
-                return (int)media.Rating;
+                return media.Rating;
             }
             set
             {
@@ -728,7 +728,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
             {
                 // The player volume runs from 0 to 255 and is exposed as 0 to 100. For example,
                 // 128 gives 50, because integer division truncates.
-                return (int)winamp.Volume * 100 / 255;
+                return winamp.Volume * 100 / 255;
             }
             set
             {
