@@ -88,7 +88,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WMP
 				wmp_player.playerApplication.switchToPlayerApplication();
 				// Blocks the calling thread until the player window appears, with no time limit,
 				// checking every 250 ms.
-				while ((int) hwnd == 0)
+				while (hwnd == IntPtr.Zero)
 				{
 					Thread.Sleep(250);
 					hwnd = NativeWindows.FindWindow("WMPlayerApp",null);

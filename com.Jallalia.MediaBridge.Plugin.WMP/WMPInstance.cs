@@ -6,7 +6,7 @@ using com.Jallalia.MediaBridge.Plugin;
 
 namespace com.Jallalia.MediaBridge.Plugin.WMP
 {
-	#region MBWMPPlaylist
+	#region PluginPlaylist
 	/// <summary>
 	/// Wraps a fixed array of media items so they can be queued into the player's current playlist;
 	/// the array is held by reference and never changed here.
@@ -330,7 +330,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WMP
 		#endregion
 	}
 
-	#region MBWMPUserPlaylist
+	#region UserPlaylist
 
 	/// <summary>
 	/// Only accepts WMPMediaItem instances. Any other MBItem makes the cast throw.
@@ -360,7 +360,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WMP
 		/// <summary>
 		/// Items are always appended; the position argument is not used.
 		/// </summary>
-		public void Add(MBItem[] items,PlaylistAddPosition postion)
+		public void Add(MBItem[] items,PlaylistAddPosition position)
 		{
 			foreach (MBItem item in items) 
 			{
